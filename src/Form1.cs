@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Xml;
 using System.Text;
-using Visio;
 
 namespace OntConv
 {
