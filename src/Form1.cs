@@ -278,10 +278,9 @@ namespace OntConv
 				// Only the active page is read; other pages of the drawing are ignored.
 				foreach (Visio.Shape s in v.ActivePage.Shapes)
 				{
-					// Substring(0,8) throws ArgumentOutOfRangeException for any master name
-					// shorter than eight characters, which lands in the catch below and aborts the
-					// whole conversion; a shape with no master also fails here.
-					if (s.Master.Name.Substring(0,8) != "Category")
+					// A shape with no master fails here, which lands in the catch below and aborts
+					// the whole conversion.
+					if (!s.Master.Name.StartsWith("Category"))
 					{
 						nCon++;
 					}
@@ -299,7 +298,7 @@ namespace OntConv
 				Status.Text = "Building Hashtable ...";
 				foreach (Visio.Shape s in v.ActivePage.Shapes)
 				{
-					if (s.Master.Name.Substring(0,8) == "Category")
+					if (s.Master.Name.StartsWith("Category"))
 					{
 						// Add throws on a duplicate key, so every Category shape name must be
 						// unique on the page.
@@ -313,7 +312,7 @@ namespace OntConv
 				int iter = 0;
 				foreach (Visio.Shape s in v.ActivePage.Shapes)
 				{
-					if (s.Master.Name.Substring(0,8) != "Category")
+					if (!s.Master.Name.StartsWith("Category"))
 					{
 						// From History
 						strFrom = s.Cells["BeginX"].Formula;						

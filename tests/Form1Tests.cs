@@ -60,6 +60,18 @@ namespace OntConv.Tests
 		}
 
 		[Fact]
+		public void ConvertTakesAMasterNameShorterThanCategory()
+		{
+			string source = NewPath(".vsd"), target = NewPath(".xml");
+			File.WriteAllText(source, File.ReadAllText(Sample).Replace("ID=\"1\" Name=\"Connector\"", "ID=\"1\" Name=\"Line\""));
+			using (Form1 form = OpenWindow())
+			{
+				Convert(form, source, target);
+			}
+			Assert.Equal(AnimalsTree, ReadTree(target));
+		}
+
+		[Fact]
 		public void ConvertWithNoSourceWritesNothingAndTheWindowGoesOn()
 		{
 			string target = NewPath(".xml");
