@@ -278,9 +278,9 @@ namespace OntConv
 				// Only the active page is read; other pages of the drawing are ignored.
 				foreach (Visio.Shape s in v.ActivePage.Shapes)
 				{
-					// A shape with no master fails here, which lands in the catch below and aborts
-					// the whole conversion.
-					if (!s.Master.Name.StartsWith("Category"))
+					// A shape with no master (a text box, say) is neither a Category nor a
+					// connector, and is passed over here and in the loops below.
+					if (s.Master != null && !s.Master.Name.StartsWith("Category"))
 					{
 						nCon++;
 					}
@@ -298,7 +298,7 @@ namespace OntConv
 				Status.Text = "Building Hashtable ...";
 				foreach (Visio.Shape s in v.ActivePage.Shapes)
 				{
-					if (s.Master.Name.StartsWith("Category"))
+					if (s.Master != null && s.Master.Name.StartsWith("Category"))
 					{
 						// Add throws on a duplicate key, so every Category shape name must be
 						// unique on the page.
@@ -312,11 +312,16 @@ namespace OntConv
 				int iter = 0;
 				foreach (Visio.Shape s in v.ActivePage.Shapes)
 				{
-					if (!s.Master.Name.StartsWith("Category"))
+					if (s.Master != null && !s.Master.Name.StartsWith("Category"))
 					{
 						// From History
 						strFrom = s.Cells["BeginX"].Formula;						
 						strTo = s.Cells["EndX"].Formula;
+						// A connector with an end not glued to a category joins nothing; pass it over
+						if (strFrom.IndexOf("Category") < 0 || strTo.IndexOf("Category") < 0)
+						{
+							continue;
+						}
 						// Add the IDs of the Categories to the Lists
 						alFrom.Add(strFrom.Substring(strFrom.IndexOf("Category"), strFrom.IndexOf("!") - strFrom.IndexOf("Category")));
 						alTo.Add(strTo.Substring(strTo.IndexOf("Category"), strTo.IndexOf("!") - strTo.IndexOf("Category")));
@@ -394,6 +399,7 @@ namespace OntConv
 			catch(Exception ex)
 			{
 				System.Diagnostics.Debug.WriteLine("EXCEPTION: " + ex.Message);
+				Status.Text = "EXCEPTION: " + ex.Message;
 				CleanUp();
 			}
 		}
@@ -415,10 +421,14 @@ namespace OntConv
 				 
 				for (int i = 0; i < alFrom.Count; i++)
 				{
-					// Children are matched by category text, not ID, so two categories with the
-					// same text share each other's children. A cycle of connectors recurses
-					// without end.
-					if ((string)ht[alFrom[i]] == lastRoot.Attributes["Text"].Value)
+					// Children are matched by category ID; a connector back to this node or one of
+					// its ancestors closes a cycle and is not followed.
+					bool cycle = false;
+					for (XmlNode n = lastRoot; n is XmlElement; n = n.ParentNode)
+					{
+						cycle = cycle || ((XmlElement) n).GetAttribute("ID") == (string) alTo[i];
+					}
+					if ((string) alFrom[i] == lastRoot.Attributes["ID"].Value && !cycle)
 					{
 						XmlElement xmlChild = xmlDoc.CreateElement("TreeNode");
 
@@ -436,9 +446,8 @@ namespace OntConv
 			catch(Exception e)
 			{
 				System.Diagnostics.Debug.WriteLine("EXCEPTION: " + e.Message);
-				// CleanUp runs here and then again in the caller's catch only if the exception
-				// escapes, which it never does from this method, so recursion simply continues
-				// after a failed child.
+				// The exception does not escape, so recursion continues after a failed child and
+				// the caller's CleanUp runs again later.
 				CleanUp();
 			}
 		}
@@ -446,9 +455,12 @@ namespace OntConv
 		// Clean up and exit
 		void CleanUp()
 		{
-			// v is only set inside bConvert_Click, so this must not run before a Visio instance
-			// has been created.
-			v.Quit();
+			// No instance when creating it failed, or when an earlier CleanUp quit it already
+			if (v != null)
+			{
+				v.Quit();
+				v = null;
+			}
 		}
 	}
 }

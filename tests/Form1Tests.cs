@@ -47,6 +47,18 @@ namespace OntConv.Tests
 			return doc.DocumentElement.OuterXml;
 		}
 
+		/// <summary> Converts a copy of the sample with one edit and reads the tree written </summary>
+		private static string ConvertEdited(string oldText, string newText)
+		{
+			string source = NewPath(".vsd"), target = NewPath(".xml");
+			File.WriteAllText(source, File.ReadAllText(Sample).Replace(oldText, newText));
+			using (Form1 form = OpenWindow())
+			{
+				Convert(form, source, target);
+			}
+			return ReadTree(target);
+		}
+
 		[Fact]
 		public void ConvertWritesTheTreeOfTheSample()
 		{
@@ -59,26 +71,37 @@ namespace OntConv.Tests
 			Assert.Equal(AnimalsTree, ReadTree(target));
 		}
 
-		[Fact]
-		public void ConvertTakesAMasterNameShorterThanCategory()
+		[Theory]
+		// a master name shorter than Category
+		[InlineData("ID=\"1\" Name=\"Connector\"", "ID=\"1\" Name=\"Line\"")]
+		// a shape with no master
+		[InlineData("<Shapes>", "<Shapes><Shape Name=\"Sheet.11\"><Text>Ontology</Text></Shape>")]
+		// a connector with an end not glued
+		[InlineData("<Shapes>", "<Shapes><Shape Name=\"Connector.11\" Master=\"1\"><XForm1D>" +
+			"<BeginX F=\"PAR(PNT(Category.6!Connections.X1,Category.6!Connections.Y1))\"/><EndX F=\"5 in\"/></XForm1D></Shape>")]
+		// a connector from Dog back to its parent Mammal
+		[InlineData("<Shapes>", "<Shapes><Shape Name=\"Connector.11\" Master=\"1\"><XForm1D>" +
+			"<BeginX F=\"PAR(PNT(Category.3!Connections.X1,Category.3!Connections.Y1))\"/>" +
+			"<EndX F=\"PAR(PNT(Category.2!Connections.X1,Category.2!Connections.Y1))\"/></XForm1D></Shape>")]
+		public void ConvertPassesOverWhatAddsNoBranch(string oldText, string newText)
 		{
-			string source = NewPath(".vsd"), target = NewPath(".xml");
-			File.WriteAllText(source, File.ReadAllText(Sample).Replace("ID=\"1\" Name=\"Connector\"", "ID=\"1\" Name=\"Line\""));
-			using (Form1 form = OpenWindow())
-			{
-				Convert(form, source, target);
-			}
-			Assert.Equal(AnimalsTree, ReadTree(target));
+			Assert.Equal(AnimalsTree, ConvertEdited(oldText, newText));
 		}
 
 		[Fact]
-		public void ConvertWithNoSourceWritesNothingAndTheWindowGoesOn()
+		public void ChildrenFollowTheCategoryNotItsText()
+		{
+			Assert.Equal(AnimalsTree.Replace("\"Plant\"", "\"Mammal\""), ConvertEdited("<Text>Plant</Text>", "<Text>Mammal</Text>"));
+		}
+
+		[Fact]
+		public void ConvertWithNoSourceShowsTheErrorAndWritesNothing()
 		{
 			string target = NewPath(".xml");
 			using (Form1 form = OpenWindow())
 			{
 				Convert(form, "", target);
-				Assert.Equal("Loaded Visio application ...", form.Controls["Status"].Text);
+				Assert.StartsWith("EXCEPTION: ", form.Controls["Status"].Text);
 				Assert.True(form.Visible);
 			}
 			Assert.False(File.Exists(target));
