@@ -125,7 +125,7 @@ namespace OntConv
 			// 
 			// label1
 			// 
-			this.label1.Location = new System.Drawing.Point(8, 35);;
+			this.label1.Location = new System.Drawing.Point(8, 35);
 			this.label1.Name = "label1";
 			this.label1.Size = new System.Drawing.Size(80, 16);
 			this.label1.TabIndex = 4;
@@ -133,7 +133,7 @@ namespace OntConv
 			// 
 			// label2
 			// 
-			this.label2.Location = new System.Drawing.Point(8, 75);;
+			this.label2.Location = new System.Drawing.Point(8, 75);
 			this.label2.Name = "label2";
 			this.label2.Size = new System.Drawing.Size(80, 16);
 			this.label2.TabIndex = 5;
