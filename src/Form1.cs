@@ -346,7 +346,7 @@ namespace OntConv
 					int count = 0;
 					for (int j = 0; j < alTo.Count; j++)
 					{
-						if ( ( (String) alFrom[i]).Equals((String)alTo[j]) )
+						if (alFrom[i].Equals(alTo[j]))
 						{
 							count ++;
 						}
