@@ -414,9 +414,9 @@ namespace OntConv
 			try 
 			{
 				/* Child Node List :
-				 * find the Shape with text (alFrom[i]) 
-				 * if (this.text == lastRoot.Text)
-				 * make a node with title alTo[i] with text = (string) ht[alTo[i]]
+				 * find the Shape with ID (alFrom[i]) 
+				 * if (this.ID == lastRoot.ID)
+				 * make a node with ID alTo[i] with text = (string) ht[alTo[i]]
 				 * else ignore it! */
 				 
 				for (int i = 0; i < alFrom.Count; i++)
